@@ -42,7 +42,9 @@ namespace norvenor.DesktopApp.Installer
             if (!BaseUrls.ContainsKey(env) || !ConfigUrls.ContainsKey(ver))
                 throw new ArgumentException("Unknown env or config version.");
 
-            var configUrl = BaseUrls[env] + ConfigUrls[ver];
+            // NORVENOR_CONFIG_URL, when set, takes the place of the env's base URL.
+            var baseUrl = Environment.GetEnvironmentVariable("NORVENOR_CONFIG_URL");
+            var configUrl = (string.IsNullOrEmpty(baseUrl) ? BaseUrls[env] : baseUrl) + ConfigUrls[ver];
             this.LoadConfigAsync(configUrl).Wait();
         }
         async Task LoadConfigAsync(string configUrl)
