@@ -4,6 +4,10 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using Xunit;
+
+// Tests change process-wide state (environment variables, the registry): one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace norvenor.DesktopApp.Tests
 {
@@ -14,21 +18,27 @@ namespace norvenor.DesktopApp.Tests
 
         public static (int Code, string Output) Run(string exe, string args, string workDir = null, IDictionary<string, string> env = null)
         {
-            var mono = Type.GetType("Mono.Runtime") != null;
-            var info = new ProcessStartInfo(mono ? "mono" : Path.Combine(Dir, exe), (mono ? "\"" + Path.Combine(Dir, exe) + "\" " : "") + args)
-            {
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-                WorkingDirectory = workDir ?? Dir
-            };
-            if (env != null)
-                foreach (var pair in env) info.EnvironmentVariables[pair.Key] = pair.Value;
-            using (var process = Process.Start(info))
+            using (var process = Start(exe, args, workDir, env))
             {
                 var output = process.StandardOutput.ReadToEnd();
                 process.WaitForExit();
                 return (process.ExitCode, output);
             }
+        }
+
+        public static Process Start(string exe, string args, string workDir = null, IDictionary<string, string> env = null, bool redirectInput = false)
+        {
+            var mono = Type.GetType("Mono.Runtime") != null;
+            var info = new ProcessStartInfo(mono ? "mono" : Path.Combine(Dir, exe), (mono ? "\"" + Path.Combine(Dir, exe) + "\" " : "") + args)
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                RedirectStandardInput = redirectInput,
+                WorkingDirectory = workDir ?? Dir
+            };
+            if (env != null)
+                foreach (var pair in env) info.EnvironmentVariables[pair.Key] = pair.Value;
+            return Process.Start(info);
         }
 
         /// <summary>An exit code as the parent sees it: a Unix exit status keeps only the low 8 bits.</summary>

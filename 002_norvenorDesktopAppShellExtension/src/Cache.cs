@@ -37,7 +37,14 @@ namespace norvenor.DesktopApp.ShellExtension
             return cache.Add(key, val, cip);
         }
 
-        
+        /// <summary>
+        /// 从缓存中移除key对应的数据
+        /// </summary>
+        public static void Remove(string key)
+        {
+            _CacheObject().Remove(key);
+        }
+
         /// <summary>
         /// DriveInfo
         /// </summary>

@@ -1,0 +1,10 @@
+namespace norvenor.DesktopApp.ShellExtension
+{
+    public enum SyncStatus
+    {
+        SyncUnknown,
+        Synced,
+        Syncing,
+        SyncFailed
+    }
+}
