@@ -37,14 +37,18 @@ namespace norvenor.DesktopApp.ServiceWrapper
         }
 
         /// <summary>
-        /// Only mivero_crash, in any letter case, selects the crash logger; every other name,
-        /// including lanroren_crash, gets the debug logger.
+        /// mivero_crash and lanroren_crash, in any letter case, select their crash loggers; every
+        /// other name gets the debug logger.
         /// </summary>
         public static NLog.Logger GetLogger(String name)
         {
             if(name.ToLower() == "mivero_crash")
             {
                 return Instance2;
+            }
+            if(name.ToLower() == "lanroren_crash")
+            {
+                return Instance3;
             }
             return Instance1;
         }
@@ -85,9 +89,8 @@ namespace norvenor.DesktopApp.ServiceWrapper
             String lanroRenCrashLog = Path.Combine(logDir, "lanroren_crash.log");
             if (File.Exists(lanroRenCrashLog))
             {
-                // Archived files take the lanroren_crash prefix while the source is
-                // lanroren_crash.log.
-                String sNewLogFile = String.Format(@"{0}\wdsync_crash-{1}.log",
+                // Archived files keep the log's name, lanroren_crash, with a timestamp.
+                String sNewLogFile = String.Format(@"{0}\lanroren_crash-{1}.log",
                     logDir, DateTime.Now.ToString("yyyy-MM-dd-HHmmss"));
                 try
                 {

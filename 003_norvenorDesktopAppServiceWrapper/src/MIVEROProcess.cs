@@ -157,7 +157,7 @@ namespace norvenor.DesktopApp.ServiceWrapper
 
         /// <summary>
         /// Stdout lines go to the debug logger at Debug level, since GetLogger returns that logger
-        /// for any name other than mivero_crash.
+        /// for any name other than the two crash logs.
         /// </summary>
         private void Mivero_OutputDataReceived(object sender, DataReceivedEventArgs e)
         {

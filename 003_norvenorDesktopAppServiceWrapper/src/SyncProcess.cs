@@ -115,8 +115,9 @@ namespace norvenor.DesktopApp.ServiceWrapper
                 {
                     return;
                 }
-                // stderr goes to a separate crash log, which Start archives before each launch.
-                Logger.GetLogger("wdsync_crash").Info(e.Data);
+                // stderr goes to its own crash log, lanroren_crash.log, which Start archives before
+                // each launch.
+                Logger.GetLogger("lanroren_crash").Info(e.Data);
             }
             catch (Exception ex)
             {

@@ -2,7 +2,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using norvenor.DesktopApp.ServiceWrapper.Properties;
-using norvenor.SharedMgr;
 using ToastNotify;
 
 

@@ -1,4 +1,3 @@
-using norvenor.DesktopApp.Native;
 using System;
 using System.IO;
 using System.Linq;

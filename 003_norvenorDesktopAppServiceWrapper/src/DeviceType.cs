@@ -1,0 +1,12 @@
+namespace norvenor.DesktopApp.ServiceWrapper
+{
+    public enum DeviceType
+    {
+        Unknown,
+        Monarch,
+        Pelican,
+        Yoda,
+        YodaPlus,
+        WDCloud
+    }
+}
