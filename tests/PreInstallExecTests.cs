@@ -10,7 +10,7 @@ namespace norvenor.DesktopApp.Tests
     /// </summary>
     public class PreInstallExecTests
     {
-        const string SessionManager = @"SYSTEM\ControlSet001\Control\Session Manager";
+        const string SessionManager = @"SYSTEM\CurrentControlSet\Control\Session Manager";
         static readonly string[] Drivers = { "drivers\\wdfsconnect2017.sys_", "cbfsNetRdr6.dll_" };
 
         static (int Code, string Folder) RunWithPendingOperations(params string[] pending)
@@ -43,7 +43,7 @@ namespace norvenor.DesktopApp.Tests
         [Fact]
         public void WithoutPendingDriverTheLeftoverDriversAreDeleted()
         {
-            var result = RunWithPendingOperations(@"\??\C:\Temp\other.tmp", "", @"\??\C:\Windows\system32\drivers\WDFS.sys", "");
+            var result = RunWithPendingOperations(@"\??\C:\Temp\other.tmp", "", @"\??\C:\Windows\system32\drivers\other.sys", "");
 
             Assert.Equal(0, result.Code);
             foreach (var driver in Drivers) Assert.False(File.Exists(Path.Combine(result.Folder, driver)));

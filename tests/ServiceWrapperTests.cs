@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using Microsoft.Win32;
 using norvenor.DesktopApp.ServiceWrapper;
 using Stubs;
 using Xunit;
@@ -92,13 +93,14 @@ namespace norvenor.DesktopApp.Tests
             MIVEROProcess.OnUserLogout += onLogout;
             try
             {
-                using (new Mivero(MIVEROProcess.MIVERO_CONFIG.DATA_DIR))
+                using (var mivero = new Mivero(MIVEROProcess.MIVERO_CONFIG.DATA_DIR))
                 {
                     var status = Wait(MIVEROProcess.MIVERO_UserLoginStatus());
                     Assert.Equal(401, status.StatusCode);
 
-                    Assert.Equal(200, Wait(MIVEROProcess.MIVERO_Login("access", "refresh")).StatusCode);
+                    Assert.Equal(200, Wait(MIVEROProcess.MIVERO_Login("eyJh+bGc/i==", "refresh")).StatusCode);
                     Assert.Equal(1, logins);
+                    Assert.Equal("eyJh+bGc/i==", mivero.AccessToken);
                     status = Wait(MIVEROProcess.MIVERO_UserLoginStatus());
                     Assert.Equal(200, status.StatusCode);
                     Assert.Contains("signedIn", (string)status.Body);
@@ -114,6 +116,18 @@ namespace norvenor.DesktopApp.Tests
                 MIVEROProcess.OnUserLogin -= onLogin;
                 MIVEROProcess.OnUserLogout -= onLogout;
             }
+        }
+
+        [Fact]
+        public void FailedShortcutUpdateDoesNotHoldTheDeviceLock()
+        {
+            // With no mount ever recorded, MountPoints2 is missing and the update fails.
+            Registry.CurrentUser.DeleteSubKeyTree(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Explorer\MountPoints2", false);
+            var watcher = new DeviceEventWatcher();
+            Assert.ThrowsAny<Exception>(() => watcher.NotifyShortcutChangeEvent());
+
+            var next = Task.Run(() => Assert.ThrowsAny<Exception>(() => watcher.NotifyShortcutChangeEvent()));
+            Assert.True(next.Wait(TimeSpan.FromSeconds(10)), "the next update waits for ever");
         }
 
         static ApiResponse Wait(Task<ApiResponse> request)

@@ -117,7 +117,9 @@ namespace norvenor.DesktopApp.Installer
                         LogError(line);
                 }
             }
-            catch (Exception ex) { LogError("function error: " + ex.Message); }
+            // A log that cannot be read leaves the outcome unknown, which counts as 1603 like an
+            // unreadable result line.
+            catch (Exception ex) { LogError("function error: " + ex.Message); if (result == 0) result = 1603; }
 
             return result;
         }

@@ -24,6 +24,7 @@ namespace norvenor.DesktopApp.ShellExtension
                 RandomNumberGenerator rnd = RandomNumberGenerator.Create();
                 Byte[] randomNumber = new Byte[4];
                 rnd.GetBytes(randomNumber);
+                rnd.Dispose();
                 // The byte order follows the machine's endianness; the result spans the full range
                 // 0 to 4294967295.
                 UInt32 nonce = BitConverter.ToUInt32(randomNumber, 0);
@@ -96,6 +97,7 @@ namespace norvenor.DesktopApp.ShellExtension
                     HMACSHA256 hmacValue = new HMACSHA256(keyBytes);
 
                     Byte[] hmac = hmacValue.ComputeHash(messageBytes);
+                    hmacValue.Dispose();
 
                     // Produces 64 uppercase hex characters, 32 hash bytes with the dashes
                     // stripped.

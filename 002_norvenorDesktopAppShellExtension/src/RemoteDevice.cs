@@ -117,6 +117,7 @@ namespace norvenor.DesktopApp.ShellExtension
                     // keeps Type returning Unknown.
                     _props["VolumeLabel"] = Convert.ToString(regOnj.GetValue("_LabelFromReg"));
                     _props["DeviceType"] = Convert.ToString(regOnj.GetValue("_IconFromReg"));
+                    regOnj.Close();
                     return _props;
                 }
             }

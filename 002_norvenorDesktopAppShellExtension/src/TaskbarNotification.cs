@@ -45,8 +45,10 @@ namespace norvenor.DesktopApp.ShellExtension
                     },
                     EnableRaisingEvents = true
                 };
-                // Start does not wait for the app to exit.
+                // Start does not wait for the app to exit; the handle is released once it is
+                // started.
                 process.Start();
+                process.Dispose();
             }
             catch (Exception e)
             {

@@ -51,7 +51,7 @@ namespace norvenor.DesktopApp.ServiceWrapper
             }
             else if (HasCommandOption("share", args))
             {
-                if (args[1] == "/public_share")
+                if (args[1].ToLower() == "/public_share")
                 {
                     ShowPublicShareWindow(args[2]);
                 }
@@ -192,6 +192,9 @@ namespace norvenor.DesktopApp.ServiceWrapper
                 catch (Exception e)
                 {
                     Logger.GetLogger().Error(e, "Error starting device watcher.");
+                    // A watcher that failed to start is dropped, so the next login tries again.
+                    _watcher.OnDeviceMounted -= this.HandleDeviceMountEvent;
+                    _watcher = null;
                 }
             }
         }

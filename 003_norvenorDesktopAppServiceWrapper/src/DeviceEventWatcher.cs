@@ -75,18 +75,24 @@ namespace norvenor.DesktopApp.ServiceWrapper
         private void HandleDeviceMountedEvent(object sender, EventArrivedEventArgs e)
         {
             // Mount handling and label-change handling take the same mutex, so volumeLabelMap and
-            // the shortcut files are never changed by both at once. An exception before
-            // ReleaseMutex leaves the mutex held.
+            // the shortcut files are never changed by both at once. It is released even when
+            // handling throws.
             mutDeviceChange.WaitOne();
-            if (MIVEROProcess.MIVERO_CONFIG.USE_WEBDAV)
+            try
             {
-                HandleWebDavDeviceMountedEvent(sender, e);
+                if (MIVEROProcess.MIVERO_CONFIG.USE_WEBDAV)
+                {
+                    HandleWebDavDeviceMountedEvent(sender, e);
+                }
+                else
+                {
+                    HandleFuseDeviceMountedEvent(sender, e);
+                }
             }
-            else
+            finally
             {
-                HandleFuseDeviceMountedEvent(sender, e);
+                mutDeviceChange.ReleaseMutex();
             }
-            mutDeviceChange.ReleaseMutex();
         }
 
         private void HandleFuseDeviceMountedEvent(object sender, EventArrivedEventArgs e)
@@ -112,6 +118,7 @@ namespace norvenor.DesktopApp.ServiceWrapper
                             volumeLabel = subkey.Split('#').Last();
                         }
                         string iconType = Convert.ToString(subkeyKey.GetValue("_IconFromReg"));
+                        subkeyKey.Close();
                         if (String.IsNullOrEmpty(iconType))
                         {
                             iconType = "unknown";
@@ -141,6 +148,7 @@ namespace norvenor.DesktopApp.ServiceWrapper
                     {
                         string volumeLabel = Convert.ToString(subkeyKey.GetValue("_LabelFromReg"));
                         string iconType = Convert.ToString(subkeyKey.GetValue("_IconFromReg"));
+                        subkeyKey.Close();
                         // Unlike the FUSE path, a WebDAV key with no label or no icon type is
                         // skipped entirely, and no icon path is passed.
                         if (!String.IsNullOrEmpty(volumeLabel) && !String.IsNullOrEmpty(iconType))
@@ -197,41 +205,53 @@ namespace norvenor.DesktopApp.ServiceWrapper
         public void NotifyShortcutChangeEvent()
         {
             mutDeviceChange.WaitOne();
-            string scope = MIVEROProcess.FUSE_PREFIX.Replace(@"\", "#");
-            RegistryKey key = Registry.CurrentUser.OpenSubKey(KEY_PATH, true);
-            string[] subkeys = key.GetSubKeyNames();
-            foreach (string subkey in subkeys)
+            try
             {
-                if (subkey.StartsWith(scope, true, null))
+                string scope = MIVEROProcess.FUSE_PREFIX.Replace(@"\", "#");
+                RegistryKey key = Registry.CurrentUser.OpenSubKey(KEY_PATH, true);
+                string[] subkeys = key.GetSubKeyNames();
+                foreach (string subkey in subkeys)
                 {
-                    RegistryKey subkeyKey = key.OpenSubKey(subkey);
-                    if (subkeyKey != null)
+                    if (subkey.StartsWith(scope, true, null))
                     {
-                        //check for label change
-                        string volumeLabel = Convert.ToString(subkeyKey.GetValue("_LabelFromReg"));
-                        ShortcutDetails oldLabel;
-                        if (volumeLabelMap.TryGetValue(subkey, out oldLabel) && oldLabel.volumeLabel != volumeLabel)
-                        {                         
-                            //parameters to rename only shortcut icons.
-                            if (oldLabel.dt == DeviceType.Monarch || oldLabel.dt == DeviceType.Pelican 
-                                || oldLabel.dt == DeviceType.WDCloud || oldLabel.dt == DeviceType.Unknown)
-                            {   
-                               // Shortcuts are renamed only for these device types, which matches
-                               // the types that CheckAndRemoveShortcut deletes.
-                               Shortcut.RenameOnDesktop( oldLabel.volumeLabel, volumeLabel);
-                               Shortcut.RenameOnFavorites( oldLabel.volumeLabel, volumeLabel);
+                        RegistryKey subkeyKey = key.OpenSubKey(subkey);
+                        if (subkeyKey != null)
+                        {
+                            //check for label change
+                            string volumeLabel = Convert.ToString(subkeyKey.GetValue("_LabelFromReg"));
+                            subkeyKey.Close();
+                            if (String.IsNullOrEmpty(volumeLabel))
+                            {
+                                // As at mounting, the text after the last '#' is the label.
+                                volumeLabel = subkey.Split('#').Last();
                             }
-                            // ShortcutDetails is a struct, so the changed copy must be written
-                            // back into the map.
-                            oldLabel.volumeLabel = volumeLabel;
-                            volumeLabelMap[subkey] = oldLabel;
-                            Notifier.NotifyMyComputerChanged();
+                            ShortcutDetails oldLabel;
+                            if (volumeLabelMap.TryGetValue(subkey, out oldLabel) && oldLabel.volumeLabel != volumeLabel)
+                            {                         
+                                //parameters to rename only shortcut icons.
+                                if (oldLabel.dt == DeviceType.Monarch || oldLabel.dt == DeviceType.Pelican 
+                                    || oldLabel.dt == DeviceType.WDCloud || oldLabel.dt == DeviceType.Unknown)
+                                {   
+                                   // Shortcuts are renamed only for these device types, which matches
+                                   // the types that CheckAndRemoveShortcut deletes.
+                                   Shortcut.RenameOnDesktop( oldLabel.volumeLabel, volumeLabel);
+                                   Shortcut.RenameOnFavorites( oldLabel.volumeLabel, volumeLabel);
+                                }
+                                // ShortcutDetails is a struct, so the changed copy must be written
+                                // back into the map.
+                                oldLabel.volumeLabel = volumeLabel;
+                                volumeLabelMap[subkey] = oldLabel;
+                                Notifier.NotifyMyComputerChanged();
+                            }
                         }
                     }
                 }
+                key.Close();
             }
-            key.Close();
-            mutDeviceChange.ReleaseMutex();
+            finally
+            {
+                mutDeviceChange.ReleaseMutex();
+            }
         }
 
         private String CreateShortcuts(string path, string volumeLabel, string iconPath)
@@ -297,6 +317,7 @@ namespace norvenor.DesktopApp.ServiceWrapper
                 if (subkeyKey != null)
                 {
                     string iconType = Convert.ToString(subkeyKey.GetValue("_IconFromReg"));
+                    subkeyKey.Close();
                     if (String.IsNullOrEmpty(iconType))
                     {
                         iconType = "unknown";
@@ -328,8 +349,9 @@ namespace norvenor.DesktopApp.ServiceWrapper
             // '#' becomes an escaped backslash for WQL, and quotes are escaped. For example
             // "##HOST#SHARE" becomes ProviderName='\\\\HOST\\SHARE'.
             string queryString = string.Format(@"Select DeviceID,ProviderName FROM Win32_LogicalDisk WHERE ProviderName='{0}'", path.Replace("#", @"\\").Replace("'", @"\'"));
-            var searcher = new ManagementObjectSearcher(queryString);
-            foreach (ManagementObject item in searcher.Get())
+            using var searcher = new ManagementObjectSearcher(queryString);
+            using var results = searcher.Get();
+            foreach (ManagementObject item in results)
             {
                 foreach (PropertyData kvp in item.Properties)
                 {
@@ -348,12 +370,18 @@ namespace norvenor.DesktopApp.ServiceWrapper
             path = NormalizeRegistryKeyPath(path);
             RegistryKey key = Registry.CurrentUser.OpenSubKey("Network");
             string driveLetter = string.Empty;
+            // With no persistent mapped drive the Network key does not exist.
+            if (key == null)
+            {
+                return driveLetter;
+            }
             foreach (string subkeyName in key.GetSubKeyNames())
             {
                 RegistryKey reg = key.OpenSubKey(subkeyName);
                 // Under HKCU\Network, each subkey name is a drive letter. Its RemotePath is
                 // normalized in the same way as the key, so the two forms can be compared.
                 string regPath = NormalizeRegistryKeyPath(reg.GetValue("RemotePath"));
+                reg.Close();
                 if (regPath == path)
                 {
                     driveLetter = subkeyName;

@@ -79,7 +79,7 @@ namespace norvenor.DesktopApp.ServiceWrapper
             job = new Job();
             // The job handle ties the helper's lifetime to this process, so it is added right
             // after Start and closed only in Stop.
-            job.AddProcess(Process.GetProcessById(mivero.Id).Handle);
+            job.AddProcess(mivero.Handle);
 
             Logger.GetLogger().Info("MIVERO Service: Started.");
         }
@@ -353,9 +353,9 @@ namespace norvenor.DesktopApp.ServiceWrapper
             MIVEROProcess.IsUserLoggingOut = false;
 
             String method = "/v1/user/login";
-            // Tokens are not URL-encoded, so characters such as & or + in a token will split or
-            // alter the query.
-            String reqparms = string.Format("refreshToken={0}&accessToken={1}", refreshToken, accessToken);
+            // Tokens are URL-encoded, so characters such as & or + in a token reach the helper as
+            // they are.
+            String reqparms = string.Format("refreshToken={0}&accessToken={1}", Uri.EscapeDataString(refreshToken), Uri.EscapeDataString(accessToken));
 
             ApiResponse response = await MIVERO_SendRequest(HttpMethod.Post, method, reqparms);
 

@@ -35,7 +35,9 @@ namespace norvenor.DesktopApp.ServiceWrapper
         {
             get
             {
-                return Environment.GetFolderPath(Environment.SpecialFolder.MyComputer);
+                // This PC is a virtual folder with no file system path: the shell names it by its
+                // class id.
+                return "::{20D04FE0-3AEA-1069-A2D8-08002B30309D}";
             }
         }
 

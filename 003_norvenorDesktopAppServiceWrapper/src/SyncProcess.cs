@@ -53,7 +53,7 @@ namespace norvenor.DesktopApp.ServiceWrapper
             job = new Job();
             // The sync process is added to a job, so it is tied to this object's lifetime through
             // the job handle.
-            job.AddProcess(Process.GetProcessById(sync.Id).Handle);
+            job.AddProcess(sync.Handle);
             Logger.GetLogger().Info("Sync Service: Started.");
         }
 

@@ -12,6 +12,7 @@ namespace norvenor.DesktopApp.ServiceWrapper
     class TaskbarNotification
     {
         private static NotifyIcon notifyIcon;
+        private static ToastMessageShow toastMessage;
 
         const string APP_NAME = "DALMEVIA Desktop App";
 
@@ -66,8 +67,12 @@ namespace norvenor.DesktopApp.ServiceWrapper
 
         private static void ShowToastNotification(ToolTipIcon iconType, string title, string message)
         {
-            ToastMessageShow toatMsg = new ToastMessageShow();
-            toatMsg.ShowToast(iconType, title, message);
+            // One toast form serves every notice, as notifyIcon does for balloons.
+            if (toastMessage == null)
+            {
+                toastMessage = new ToastMessageShow();
+            }
+            toastMessage.ShowToast(iconType, title, message);
         }
 
         private static void ShowBalloonTip(ToolTipIcon iconType, string title, String message)

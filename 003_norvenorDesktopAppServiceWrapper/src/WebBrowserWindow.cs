@@ -78,7 +78,7 @@ namespace norvenor.DesktopApp.ServiceWrapper
             foreach (Match m in mc)
             {
                 string tag = m.ToString();
-                if (!tag.StartsWith("http"))
+                if (!pathRegex.Replace(tag, "$1").StartsWith("http"))
                 {
                     try
                     {
@@ -188,17 +188,18 @@ namespace norvenor.DesktopApp.ServiceWrapper
                         Logger.GetLogger().Debug("WebUI: Parameters: {0}", data);
                     }
 
-                    var response = await client.SendAsync(request);
-
+                    System.Net.Http.HttpResponseMessage response = null;
                     try
                     {
+                        response = await client.SendAsync(request);
                         string responseText = response.Content.ReadAsStringAsync().Result;
                         ExecuteCallback(jsCallback, httpJsonResponse((int)response.StatusCode, response.ReasonPhrase, responseText));
                     }
                     catch (Exception e)
                     {
                         Logger.GetLogger().Error(e, string.Format("WebUI: {0} Error.", method.ToString()));
-                        ExecuteCallback(jsCallback, httpJsonResponse((int)response.StatusCode, e.Message, ""));
+                        // With no response, as when the host can't be reached, the status is 0.
+                        ExecuteCallback(jsCallback, httpJsonResponse(response != null ? (int)response.StatusCode : 0, e.Message, ""));
 
                     }
                 }
@@ -252,7 +253,7 @@ namespace norvenor.DesktopApp.ServiceWrapper
         
         public object getWindowSize()
         {
-            string jsonString = string.Format("{{ \"width\": {0}, \"height\": {1} }}", this.wbWin.Width, this.wbWin.Height);
+            string jsonString = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{{ \"width\": {0}, \"height\": {1} }}", this.wbWin.Width, this.wbWin.Height);
             return ConvertToJsonObject(jsonString);
         }
 
@@ -305,7 +306,8 @@ namespace norvenor.DesktopApp.ServiceWrapper
 
             try 
             {
-                return this.wbWin.webView.InvokeScript("eval", new object[] { "(" + jsonString + ")" });
+                // JSON.parse reads data only, so a response body that holds script is never run.
+                return this.wbWin.webView.InvokeScript("eval", new object[] { "JSON.parse(\"" + System.Web.HttpUtility.JavaScriptStringEncode(jsonString) + "\")" });
             }
             catch (Exception e) 
             {

@@ -53,10 +53,9 @@ namespace norvenor.DesktopApp.Installer.PreInstallExec
             // and treated as "no pending driver", so the installer goes ahead.
             try
             {
-                // Reads ControlSet001 directly rather than CurrentControlSet. The key is opened
-                // read-only, and its Name (the full HKEY_LOCAL_MACHINE path) is passed to
-                // Registry.GetValue below.
-                RegistryKey regKey = Registry.LocalMachine.OpenSubKey(@"SYSTEM\ControlSet001\Control\Session Manager", false);
+                // Reads the control set in use. The key is opened read-only, and its Name (the full
+                // HKEY_LOCAL_MACHINE path) is passed to Registry.GetValue below.
+                RegistryKey regKey = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Control\Session Manager", false);
                 
                 // get PendingFileRenameOperations all value list 
                 string[] pendingDeleteFileOperations = (string[])Registry.GetValue(regKey.Name, "PendingFileRenameOperations", new string[] { "none" });
@@ -64,11 +63,10 @@ namespace norvenor.DesktopApp.Installer.PreInstallExec
                 // loop through all value list check if wdfs or cbfs existed 
                 for (int i = 0; i < pendingDeleteFileOperations.Length; i++)
                 {
-                    // Matching is case-sensitive, so entries are only caught when the path holds
-                    // lowercase "\wdfs" or "\cbfs". Each source and target path is a separate
-                    // array entry, so either one matches.
-                    if (pendingDeleteFileOperations[i].Contains(@"\wdfs")
-                        || pendingDeleteFileOperations[i].Contains(@"\cbfs"))
+                    // Matching ignores case, as Windows paths do. Each source and target path is
+                    // a separate array entry, so either one matches.
+                    if (pendingDeleteFileOperations[i].IndexOf(@"\wdfs", StringComparison.OrdinalIgnoreCase) >= 0
+                        || pendingDeleteFileOperations[i].IndexOf(@"\cbfs", StringComparison.OrdinalIgnoreCase) >= 0)
                     {
                         // found it and get out of the loop
                         hasPendingDeleteDriver = true;

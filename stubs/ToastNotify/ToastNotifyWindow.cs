@@ -1,6 +1,6 @@
 // Stand-in for the ToastNotify popup library, which no package registry here serves: a small
 // Windows Forms toast with the properties the desktop app sets. Popup() shows the title, text and
-// image at the lower right of the screen, fading in, and closes it after Delay milliseconds.
+// image at the lower right of the screen, fading in, and hides it after Delay milliseconds.
 using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;
@@ -28,6 +28,7 @@ namespace ToastNotify
         public int AnimationDuration { get; set; } = 500;
 
         readonly Timer timer = new Timer();
+        DateTime started;
 
         public ToastNotifyWindow()
         {
@@ -36,15 +37,6 @@ namespace ToastNotify
             TopMost = true;
             StartPosition = FormStartPosition.Manual;
             DoubleBuffered = true;
-        }
-
-        public void Popup()
-        {
-            var area = Screen.PrimaryScreen.WorkingArea;
-            Location = new Point(area.Right - Width, area.Bottom - Height);
-            Opacity = 0;
-            var started = DateTime.Now;
-            timer.Interval = Math.Max(1, AnimationInterval);
             timer.Tick += (sender, e) =>
             {
                 var elapsed = (DateTime.Now - started).TotalMilliseconds;
@@ -52,10 +44,21 @@ namespace ToastNotify
                 if (elapsed >= AnimationDuration + Delay)
                 {
                     timer.Stop();
-                    Close();
+                    Hide();
                 }
             };
+        }
+
+        /// <summary>Shows the toast; once it has hidden itself the same window can pop up again.</summary>
+        public void Popup()
+        {
+            var area = Screen.PrimaryScreen.WorkingArea;
+            Location = new Point(area.Right - Width, area.Bottom - Height);
+            Opacity = 0;
+            started = DateTime.Now;
+            timer.Interval = Math.Max(1, AnimationInterval);
             Show();
+            Invalidate();
             timer.Start();
         }
 

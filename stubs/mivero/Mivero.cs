@@ -23,6 +23,9 @@ namespace Stubs
         readonly Dictionary<string, Share> shares = new Dictionary<string, Share>();
         JObject user;
 
+        /// <summary>The access token of the last sign-in, as the helper received it.</summary>
+        public string AccessToken { get; private set; }
+
         static void Main(string[] args)
         {
             RunUntilKilled(new Mivero(DataDirArgument(args)));
@@ -67,6 +70,7 @@ namespace Stubs
                     case "POST /mivero/v1/user/login":
                         if (string.IsNullOrEmpty(request.QueryString["accessToken"]))
                             return Answer(400, "{\"error\":\"no access token\"}");
+                        AccessToken = request.QueryString["accessToken"];
                         user = new JObject { ["signedIn"] = true, ["since"] = DateTime.UtcNow.ToString("o") };
                         return Answer(200, user.ToString());
                     case "GET /mivero/v1/user/status":

@@ -11,6 +11,7 @@ namespace norvenor.DesktopApp.Common
             // as UTF-16 and passed in place of an ID list.
             IntPtr pidl = Marshal.StringToHGlobalUni(path);
             NativeMethods.SHChangeNotify(HChangeNotifyEventID.SHCNE_UPDATEITEM, HChangeNotifyFlags.SHCNF_PATHW | HChangeNotifyFlags.SHCNF_NOTIFYRECURSIVE, pidl, IntPtr.Zero);
+            Marshal.FreeHGlobal(pidl);
         }
         
         public static void NotifyMyComputerChanged()
@@ -22,6 +23,8 @@ namespace norvenor.DesktopApp.Common
             // sent for that folder so drive entries are refreshed.
             NativeMethods.SHGetFolderLocation(IntPtr.Zero, CSIDL_DRIVES, IntPtr.Zero, 0, out pidl_mycomp);
             NativeMethods.SHChangeNotify(HChangeNotifyEventID.SHCNE_UPDATEDIR, HChangeNotifyFlags.SHCNF_IDLIST, pidl_mycomp, IntPtr.Zero);
+            // The shell allocates the ID list with the COM allocator, and the caller frees it.
+            Marshal.FreeCoTaskMem(pidl_mycomp);
         }
     }
 }
