@@ -67,9 +67,9 @@ namespace norvenor.DesktopApp.Tests
         [Fact]
         public void SyncCrashLogHasItsOwnLoggerAndIsArchivedUnderItsName()
         {
-            Assert.Same(Logger.Instance3, Logger.GetLogger("lanroren_crash"));
-            Assert.Same(Logger.Instance2, Logger.GetLogger("MIVERO_CRASH"));
-            Assert.Same(Logger.Instance1, Logger.GetLogger("wdsync"));
+            Assert.Same(Logger.SyncCrashLogger, Logger.GetLogger("lanroren_crash"));
+            Assert.Same(Logger.MiveroCrashLogger, Logger.GetLogger("MIVERO_CRASH"));
+            Assert.Same(Logger.DebugLogger, Logger.GetLogger("wdsync"));
 
             var logDir = Path.Combine(Programs.NewFolder(), "log");
             Directory.CreateDirectory(logDir);

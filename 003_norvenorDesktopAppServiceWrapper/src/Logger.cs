@@ -14,24 +14,24 @@ namespace norvenor.DesktopApp.ServiceWrapper
         {
             LogManager.ReconfigExistingLoggers();
 
-            Instance1 = LogManager.GetLogger("debug");
-            Instance2 = LogManager.GetLogger("mivero_crash");
-            Instance3 = LogManager.GetLogger("lanroren_crash");
+            DebugLogger = LogManager.GetLogger("debug");
+            MiveroCrashLogger = LogManager.GetLogger("mivero_crash");
+            SyncCrashLogger = LogManager.GetLogger("lanroren_crash");
 
             LogManager.Configuration.Variables["appName"] = "LandeVel";
         }
 
-        public static NLog.Logger Instance1
+        public static NLog.Logger DebugLogger
         {
             get; private set;
         }
 
-        public static NLog.Logger Instance2
+        public static NLog.Logger MiveroCrashLogger
         {
             get; private set;
         }
 
-        public static NLog.Logger Instance3
+        public static NLog.Logger SyncCrashLogger
         {
             get; private set;
         }
@@ -44,13 +44,13 @@ namespace norvenor.DesktopApp.ServiceWrapper
         {
             if(name.ToLower() == "mivero_crash")
             {
-                return Instance2;
+                return MiveroCrashLogger;
             }
             if(name.ToLower() == "lanroren_crash")
             {
-                return Instance3;
+                return SyncCrashLogger;
             }
-            return Instance1;
+            return DebugLogger;
         }
 
         public static NLog.Logger GetLogger()
