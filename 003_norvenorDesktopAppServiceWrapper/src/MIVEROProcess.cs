@@ -240,8 +240,7 @@ namespace norvenor.DesktopApp.ServiceWrapper
                     using (FileStream fs = File.OpenRead(file))
                     {
                         DataContractJsonSerializer deserializer = new DataContractJsonSerializer(typeof(HttpPort));
-                        object objResponse = deserializer.ReadObject(fs);
-                        HttpPort httpPort = objResponse as HttpPort;
+                        HttpPort httpPort = deserializer.ReadObject(fs) as HttpPort;
                         return httpPort.Port;
                     }
                 }
@@ -298,7 +297,7 @@ namespace norvenor.DesktopApp.ServiceWrapper
 
                     return new ApiResponse()
                     {
-                        StatusCode = (int)200,
+                        StatusCode = (int)HttpStatusCode.OK,
                         Body = result
                     };
                 }
@@ -312,7 +311,7 @@ namespace norvenor.DesktopApp.ServiceWrapper
                     {
                         return new ApiResponse()
                         {
-                            StatusCode = (int)503,
+                            StatusCode = (int)HttpStatusCode.ServiceUnavailable,
                             Message = e.Message
                         };
                     }
@@ -333,7 +332,7 @@ namespace norvenor.DesktopApp.ServiceWrapper
 
                     return new ApiResponse()
                     {
-                        StatusCode = (int)400,
+                        StatusCode = (int)HttpStatusCode.BadRequest,
                         Message = e.Message
                     };
                 }
@@ -357,9 +356,7 @@ namespace norvenor.DesktopApp.ServiceWrapper
             // they are.
             String reqparms = string.Format("refreshToken={0}&accessToken={1}", Uri.EscapeDataString(refreshToken), Uri.EscapeDataString(accessToken));
 
-            ApiResponse response = await MIVERO_SendRequest(HttpMethod.Post, method, reqparms);
-
-            return response;
+            return await MIVERO_SendRequest(HttpMethod.Post, method, reqparms);
         }
 
         public async static Task<ApiResponse> MIVERO_Logout()
@@ -389,7 +386,7 @@ namespace norvenor.DesktopApp.ServiceWrapper
             // 401 while Body stays "null".
             if ((String)response.Body == "null")
             {
-                response.StatusCode = (int)System.Net.HttpStatusCode.Unauthorized;
+                response.StatusCode = (int)HttpStatusCode.Unauthorized;
             }
 
             return response;
