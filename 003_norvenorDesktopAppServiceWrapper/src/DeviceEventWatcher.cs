@@ -16,14 +16,14 @@ namespace norvenor.DesktopApp.ServiceWrapper
 {
     struct ShortcutDetails {
         public string volumeLabel;
-        public DeviceType dt;
+        public DeviceType deviceType;
     };
 
     class DeviceEventWatcher
     {
         private const string KEY_PATH = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Explorer\MountPoints2";
-        private ManagementEventWatcher mWatcher;
-        private ManagementEventWatcher uWatcher;
+        private ManagementEventWatcher mountWatcher;
+        private ManagementEventWatcher unmountWatcher;
         public DeviceMountEventHandler OnDeviceMounted;
         private Dictionary<string, ShortcutDetails> volumeLabelMap = new Dictionary<string, ShortcutDetails>();
         private static Mutex mutDeviceChange = new Mutex();
@@ -40,16 +40,16 @@ namespace norvenor.DesktopApp.ServiceWrapper
             string scope = @"\\.\root\CIMV2";
             string query = "SELECT * FROM __InstanceCreationEvent WITHIN 10 " +
                 "WHERE TargetInstance ISA 'Win32_LogicalDisk' AND TargetInstance.DriveType=4";
-            mWatcher = new ManagementEventWatcher(scope, query);
-            mWatcher.EventArrived += new EventArrivedEventHandler(HandleDeviceMountedEvent);
-            mWatcher.Start();
+            mountWatcher = new ManagementEventWatcher(scope, query);
+            mountWatcher.EventArrived += new EventArrivedEventHandler(HandleDeviceMountedEvent);
+            mountWatcher.Start();
 
             // Capture device unmount events
             query = "SELECT * FROM __InstanceDeletionEvent WITHIN 10 " +
                 "WHERE TargetInstance ISA 'Win32_LogicalDisk' AND TargetInstance.DriveType=4";
-            uWatcher = new ManagementEventWatcher(scope, query);
-            uWatcher.EventArrived += new EventArrivedEventHandler(HandleDeviceUnmountEvent);
-            uWatcher.Start();
+            unmountWatcher = new ManagementEventWatcher(scope, query);
+            unmountWatcher.EventArrived += new EventArrivedEventHandler(HandleDeviceUnmountEvent);
+            unmountWatcher.Start();
 
             Logger.GetLogger().Info("DeviceEventWatcher: Started");
         }
@@ -62,8 +62,8 @@ namespace norvenor.DesktopApp.ServiceWrapper
             try
             {
                 Logger.GetLogger().Info("DeviceEventWatcher: Stopping...");
-                mWatcher.Stop();
-                uWatcher.Stop();
+                mountWatcher.Stop();
+                unmountWatcher.Stop();
                 Logger.GetLogger().Info("DeviceEventWatcher: Stopped.");
             }
             catch (Exception ex)
@@ -161,11 +161,11 @@ namespace norvenor.DesktopApp.ServiceWrapper
             key.Close();
         }
 
-        private void HandleDeviceMountEvent(string path, string volumeLabel, String volumeIcon, DeviceType edt)
+        private void HandleDeviceMountEvent(string path, string volumeLabel, String volumeIcon, DeviceType deviceType)
         {
             string driveLetter = CreateShortcuts(path, volumeLabel, volumeIcon);
             ShortcutDetails shortcutDetails;
-            shortcutDetails.dt = edt;
+            shortcutDetails.deviceType = deviceType;
             shortcutDetails.volumeLabel = volumeLabel;
             // The map records the label even when no drive letter is found, so later label changes
             // can still be matched by key name.
@@ -225,22 +225,22 @@ namespace norvenor.DesktopApp.ServiceWrapper
                                 // As at mounting, the text after the last '#' is the label.
                                 volumeLabel = subkey.Split('#').Last();
                             }
-                            ShortcutDetails oldLabel;
-                            if (volumeLabelMap.TryGetValue(subkey, out oldLabel) && oldLabel.volumeLabel != volumeLabel)
+                            ShortcutDetails oldDetails;
+                            if (volumeLabelMap.TryGetValue(subkey, out oldDetails) && oldDetails.volumeLabel != volumeLabel)
                             {                         
                                 //parameters to rename only shortcut icons.
-                                if (oldLabel.dt == DeviceType.Monarch || oldLabel.dt == DeviceType.Pelican 
-                                    || oldLabel.dt == DeviceType.WDCloud || oldLabel.dt == DeviceType.Unknown)
+                                if (oldDetails.deviceType == DeviceType.Monarch || oldDetails.deviceType == DeviceType.Pelican 
+                                    || oldDetails.deviceType == DeviceType.WDCloud || oldDetails.deviceType == DeviceType.Unknown)
                                 {   
                                    // Shortcuts are renamed only for these device types, which matches
                                    // the types that CheckAndRemoveShortcut deletes.
-                                   Shortcut.RenameOnDesktop( oldLabel.volumeLabel, volumeLabel);
-                                   Shortcut.RenameOnFavorites( oldLabel.volumeLabel, volumeLabel);
+                                   Shortcut.RenameOnDesktop( oldDetails.volumeLabel, volumeLabel);
+                                   Shortcut.RenameOnFavorites( oldDetails.volumeLabel, volumeLabel);
                                 }
                                 // ShortcutDetails is a struct, so the changed copy must be written
                                 // back into the map.
-                                oldLabel.volumeLabel = volumeLabel;
-                                volumeLabelMap[subkey] = oldLabel;
+                                oldDetails.volumeLabel = volumeLabel;
+                                volumeLabelMap[subkey] = oldDetails;
                                 Notifier.NotifyMyComputerChanged();
                             }
                         }
@@ -322,9 +322,9 @@ namespace norvenor.DesktopApp.ServiceWrapper
                     {
                         iconType = "unknown";
                     }
-                    DeviceType edt = GetDeviceType(iconType);
+                    DeviceType deviceType = GetDeviceType(iconType);
                     //To remove only shortcut with icons
-                    if (edt == DeviceType.Monarch || edt == DeviceType.Pelican || edt == DeviceType.WDCloud || edt == DeviceType.Unknown)
+                    if (deviceType == DeviceType.Monarch || deviceType == DeviceType.Pelican || deviceType == DeviceType.WDCloud || deviceType == DeviceType.Unknown)
                     {
                         RemoveShortcuts(path);
                     }
@@ -392,9 +392,9 @@ namespace norvenor.DesktopApp.ServiceWrapper
             return driveLetter;
         }
 
-        private string NormalizeRegistryKeyPath(object registyKeyValue)
+        private string NormalizeRegistryKeyPath(object registryKeyValue)
         {
-            var path = Convert.ToString(registyKeyValue);
+            var path = Convert.ToString(registryKeyValue);
             return path.Replace("http:", "")
                 .Replace("127.0.0.1:", "127.0.0.1@")
                 .Replace("DavWWWRoot", "")
