@@ -27,8 +27,7 @@ namespace norvenor.DesktopApp.ShellExtension
                 rnd.Dispose();
                 // The byte order follows the machine's endianness; the result spans the full range
                 // 0 to 4294967295.
-                UInt32 nonce = BitConverter.ToUInt32(randomNumber, 0);
-                return nonce;
+                return BitConverter.ToUInt32(randomNumber, 0);
             }
             catch (Exception ex)
             {

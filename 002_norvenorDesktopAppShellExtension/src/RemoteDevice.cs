@@ -106,18 +106,18 @@ namespace norvenor.DesktopApp.ShellExtension
                     // The provider path is used as a subkey name, so backslashes become '#'; for
                     // example \\server\share maps to ##server#share.
                     var key = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Explorer\MountPoints2\" + ProviderName.Replace(@"\", "#");
-                    var regOnj = Registry.CurrentUser.OpenSubKey(key, false);
+                    var regKey = Registry.CurrentUser.OpenSubKey(key, false);
 
-                    if (regOnj is null)
+                    if (regKey is null)
                     {
                         return _props;
                     }
 
                     // Convert.ToString turns a missing registry value into an empty string, which
                     // keeps Type returning Unknown.
-                    _props["VolumeLabel"] = Convert.ToString(regOnj.GetValue("_LabelFromReg"));
-                    _props["DeviceType"] = Convert.ToString(regOnj.GetValue("_IconFromReg"));
-                    regOnj.Close();
+                    _props["VolumeLabel"] = Convert.ToString(regKey.GetValue("_LabelFromReg"));
+                    _props["DeviceType"] = Convert.ToString(regKey.GetValue("_IconFromReg"));
+                    regKey.Close();
                     return _props;
                 }
             }

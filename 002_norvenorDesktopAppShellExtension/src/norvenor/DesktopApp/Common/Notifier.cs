@@ -36,11 +36,11 @@ namespace norvenor.DesktopApp.Common
         /// </summary>
         static public void NotifyMyComputerChanged()
         {
-            Int32 CSIDLType = 17;
+            UInt32 CSIDL_DRIVES = 0x0011;
             IntPtr pidl = IntPtr.Zero;
             // The pidl returned here is allocated by the shell. The finally block below releases
             // it with the COM task allocator.
-            NativeMethods.SHGetFolderLocation(IntPtr.Zero, (uint)CSIDLType, IntPtr.Zero, 0, out pidl);
+            NativeMethods.SHGetFolderLocation(IntPtr.Zero, CSIDL_DRIVES, IntPtr.Zero, 0, out pidl);
             try
             {
                 // SHCNF_IDLIST means the item is passed as a pidl rather than as a path string.
