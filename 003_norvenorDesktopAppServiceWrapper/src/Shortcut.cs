@@ -120,12 +120,12 @@ namespace norvenor.DesktopApp.ServiceWrapper
             {
                 var shell = GetShell32NameSpaceFolder(MY_COMPUTER);
                 Shell32.FolderItems items = shell.Items();
-                foreach (Shell32.FolderItem i in items)
+                foreach (Shell32.FolderItem item in items)
                 {
                     // Drives are matched by the "(X:)" part of their display name in This PC.
-                    if (i.Name.Contains("(" + driveLetter + ")"))
+                    if (item.Name.Contains("(" + driveLetter + ")"))
                     {
-                        foreach (Shell32.FolderItemVerb verb in i.Verbs())
+                        foreach (Shell32.FolderItemVerb verb in item.Verbs())
                         {
                             // The verb is matched by its display text, so it is only found on an
                             // English shell.
@@ -230,8 +230,7 @@ namespace norvenor.DesktopApp.ServiceWrapper
                 Shell32.FolderItem item = objFolder.ParseName(file);
                 if (item != null)
                 {
-                    ShellLinkObject link = (Shell32.ShellLinkObject)item.GetLink;
-                    return link;
+                    return (Shell32.ShellLinkObject)item.GetLink;
                 }
             }
             catch (Exception ex)
