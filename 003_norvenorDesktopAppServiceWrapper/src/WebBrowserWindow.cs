@@ -78,11 +78,11 @@ namespace norvenor.DesktopApp.ServiceWrapper
             foreach (Match m in mc)
             {
                 string tag = m.ToString();
-                if (!pathRegex.Replace(tag, "$1").StartsWith("http"))
+                string path = pathRegex.Replace(tag, "$1");
+                if (!path.StartsWith("http"))
                 {
                     try
                     {
-                        string path = pathRegex.Replace(tag, "$1");
                         html = html.Replace(tag, contentBefore + "\n" + GetResourceContent(path) + "\n" + contentAfter + "\n");
                     }
                     catch
