@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Net;
 using System.Net.Http;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Json;
@@ -28,7 +29,7 @@ namespace norvenor.DesktopApp.ServiceWrapper
             {
                 Tokens tokens = await RequestTokens(emailBox.Text, passwordBox.Password);
                 ApiResponse response = await MIVEROProcess.MIVERO_Login(tokens.AccessToken, tokens.RefreshToken);
-                if (response.StatusCode != 200)
+                if (response.StatusCode != (int)HttpStatusCode.OK)
                 {
                     errorText.Text = "Sign-in failed: " + response.Message;
                 }
